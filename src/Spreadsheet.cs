@@ -42,8 +42,7 @@ namespace BrimeVel
         {
             get
             {
-                // Returns empty once the stack drains, because m_nextUndoCmd is refreshed only in
-                // FinalizeAction and would otherwise name a command already undone.
+                // Returns empty once the stack drains.
                 if (Undos.Count == 0)
                 {
                     return "";
@@ -59,8 +58,7 @@ namespace BrimeVel
         {
             get
             {
-                // Same rule as NextUndoCmd: the cached string is refreshed only in FinalizeAction,
-                // so an empty stack is checked here.
+                // Same rule as NextUndoCmd.
                 if (Redos.Count == 0)
                 {
 
@@ -179,6 +177,8 @@ namespace BrimeVel
             MultiCmd redo = new MultiCmd(undo.Exec());
             Console.WriteLine("spreadsheet::Undo() redo.getString() = " + redo.getString());
             Redos.Push(redo);
+            m_nextUndoCmd = Undos.Count == 0 ? "" : Undos.Peek().getString();
+            m_nextRedoCmd = redo.getString();
         }
 
         /// <summary>
@@ -190,6 +190,8 @@ namespace BrimeVel
             MultiCmd undo = new MultiCmd(redo.Exec());
             Console.WriteLine("spreadsheet::Redo() undo.getString() = " + undo.getString());
             Undos.Push(undo);
+            m_nextUndoCmd = undo.getString();
+            m_nextRedoCmd = Redos.Count == 0 ? "" : Redos.Peek().getString();
         }
 
         /// <summary>
@@ -227,6 +229,11 @@ namespace BrimeVel
 
             if ((e as PropertyChangedEventArgs).PropertyName == "Text")
             {
+                // The new text reads only the names it holds; ChangeCell records those again.
+                foreach (List<string> readers in dependencies.Values)
+                {
+                    readers.Remove(check.m_strLocation);
+                }
                 // A lone "=" counts as plain text, since Length must exceed 1 to be a formula.
                 if (check.Text == null || check.Text.Length <= 1 || check.Text[0] != '=')
                 {
@@ -342,7 +349,6 @@ namespace BrimeVel
                                 {
                                     et.SetVar(col_row, 0);
                                 }
-                                ((NewCell)cell).updateVal(et.Eval().ToString());
                             }
 
                         }
@@ -409,6 +415,7 @@ namespace BrimeVel
         public bool containsCircularReference(Cell cell)
         {
             bool result = false;
+            m_visited.Clear();
             if (dependencies.ContainsKey(cell.m_strLocation))
             {
                 if (!dependencies[cell.m_strLocation].Contains(cell.m_strLocation))
@@ -430,13 +437,18 @@ namespace BrimeVel
         }
 
         /// <summary>
-        /// Searches deeper dependents of test_cell for start_cell; the second call also checks
-        /// cycles through test_cell itself.
+        /// Cells already searched by the current containsCircularReference call.
+        /// </summary>
+        HashSet<string> m_visited = new HashSet<string>();
+
+        /// <summary>
+        /// Searches deeper dependents of test_cell for start_cell, each cell once, so a loop that
+        /// does not pass through start_cell ends the search.
         /// </summary>
         public bool circularReferenceHelper(Cell start_cell, Cell test_cell)
         {
             bool result = false;
-            if (dependencies.ContainsKey(test_cell.m_strLocation))
+            if (dependencies.ContainsKey(test_cell.m_strLocation) && m_visited.Add(test_cell.m_strLocation))
             {
                 if (dependencies[test_cell.m_strLocation].Contains(start_cell.m_strLocation))
                 {
@@ -448,11 +460,6 @@ namespace BrimeVel
                     if (reg.IsMatch(col_row))
                     {
                         if (circularReferenceHelper(start_cell, getCell(Int32.Parse(col_row.Substring(1)) - 1, col_row[0] - 65)))
-                        {
-                            return true;
-                        }
-
-                        if (circularReferenceHelper(test_cell, getCell(Int32.Parse(col_row.Substring(1)) - 1, col_row[0] - 65)))
                         {
                             return true;
                         }
