@@ -110,12 +110,13 @@ namespace BrimeVel
         }
 
         /// <summary>
-        /// Colours every selected cell as one undo step.
+        /// Colours every selected cell as one undo step; with none selected there is no step, as
+        /// the sheet cannot name an empty one.
         /// </summary>
         void BGColorClick(object sender, EventArgs e)
         {
             ColorDialog dialog = new ColorDialog();
-            if (dialog.ShowDialog() == DialogResult.OK)
+            if (dialog.ShowDialog() == DialogResult.OK && m_grid.SelectedCells.Count > 0)
             {
                 foreach (DataGridViewCell gridCell in m_grid.SelectedCells)
                 {
