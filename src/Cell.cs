@@ -23,9 +23,7 @@ namespace BrimeVel
                 if (m_bgcolor != value)
                 {
                     m_bgcolor = value;
-                    // Throws NullReferenceException if no handler is attached, so cells must be
-                    // subscribed before use.
-                    PropertyChanged(this, new PropertyChangedEventArgs("BGColor"));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BGColor"));
                 }
             }
         }
@@ -42,7 +40,7 @@ namespace BrimeVel
                 {
                     Console.WriteLine("Changing Cell Text property to \"" + value + "\"");
                     m_text = value;
-                    PropertyChanged(this, new PropertyChangedEventArgs("Text"));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Text"));
                 }
                 
             }

@@ -24,13 +24,15 @@ namespace BrimeVel
         private class VarNode : Node
         {
             string m_varName;
+            // The table of the tree being built, kept when a later tree starts a new one.
+            Dictionary<String, double> m_table = m_lookup;
 
             public override double Eval()
             {
                 try
                 {
                     // An unset variable is caught and evaluates as 0.
-                    return m_lookup[m_varName];
+                    return m_table[m_varName];
                 }
                 catch (Exception e)
                 {
@@ -80,19 +82,23 @@ namespace BrimeVel
             }
         }
         private Node m_root;
+        private Dictionary<String, double> m_treeLookup;
+        private Dictionary<String, double> m_treeCellVals;
 
         public Dictionary<string, double> Tree_Variables
         {
-            get { return cell_vals; }
+            get { return m_treeCellVals; }
         }
 
         public ExpTree(String exp)
         {
-            // The tables are static and shared by all trees, so building a new tree resets the
-            // variables of any earlier one.
-            m_lookup.Clear();
-            cell_vals.Clear();
+            // Compile fills the static tables; each tree starts new ones and keeps them, so a
+            // later tree leaves the variables of an earlier one alone.
+            m_lookup = new Dictionary<string, double>();
+            cell_vals = new Dictionary<string, double>();
             m_root = Compile(exp);
+            m_treeLookup = m_lookup;
+            m_treeCellVals = cell_vals;
 
         }
 
@@ -274,7 +280,7 @@ namespace BrimeVel
         {
             try
             {
-                m_lookup[varName] = varValue;
+                m_treeLookup[varName] = varValue;
 
             }
             catch (Exception e)

@@ -246,9 +246,7 @@ namespace BrimeVel
                     {
                         check.updateVal("0");
                     }
-                    // Throws NullReferenceException if nothing subscribes to the sheet's
-                    // PropertyChanged.
-                    PropertyChanged(check, new PropertyChangedEventArgs("Value"));
+                    PropertyChanged?.Invoke(check, new PropertyChangedEventArgs("Value"));
                 }
                 else
                 {
@@ -259,7 +257,7 @@ namespace BrimeVel
             }
             else
             {
-                PropertyChanged(check, (e as PropertyChangedEventArgs));
+                PropertyChanged?.Invoke(check, (e as PropertyChangedEventArgs));
             }
 
             // Dependents are recalculated only when no cycle exists, otherwise ChangeReferences
@@ -379,6 +377,15 @@ namespace BrimeVel
                 {
                     ((NewCell)cell).updateVal("!(circular reference)");
                     C_error = true;
+                    // Readers in the cycle show the message too; one already showing it ends the walk.
+                    foreach (string col_row in dependencies[cell.m_strLocation].ToArray())
+                    {
+                        Cell reader = getCell(Int32.Parse(col_row.Substring(1)) - 1, col_row[0] - 65);
+                        if (reader.Value != "!(circular reference)")
+                        {
+                            ChangeCell(reader);
+                        }
+                    }
                     this.CellPropertyChanged(cell, new PropertyChangedEventArgs("Value"));
                 }
             }

@@ -54,6 +54,14 @@ namespace BrimeVel.Tests
             Assert.Contains("B2 Value", m_events);
             Edit("A1", "");
             Assert.Equal("", At("A1").Value);
+
+            Cell alone = new Spreadsheet.NewCell(0, 0);
+            alone.Text = "x";
+            alone.BGColor = -65536;
+            Spreadsheet unwatched = new Spreadsheet(50, 26);
+            unwatched.getCell(0, 0).Text = "4";
+            unwatched.getCell(0, 0).BGColor = -65536;
+            Assert.Equal("4", unwatched.getCell(0, 0).Value);
         }
 
         [Fact]
@@ -69,6 +77,12 @@ namespace BrimeVel.Tests
             Assert.Equal("5", At("B3").Value);
             Assert.Equal("2", At("B4").Value);
             Assert.Equal("=2+3*A1", At("B1").Text);
+
+            ExpTree first = new ExpTree("A1+1");
+            first.SetVar("A1", 2);
+            new ExpTree("B1");
+            Assert.Equal(3, first.Eval());
+            Assert.Equal(new[] { "A1" }, first.Tree_Variables.Keys);
         }
 
         [Fact]
@@ -119,6 +133,7 @@ namespace BrimeVel.Tests
             Edit("B1", "=C1");
             Edit("C1", "=B1");
             Assert.Equal("!(circular reference)", At("C1").Value);
+            Assert.Equal("!(circular reference)", At("B1").Value);
         }
 
         [Fact]
