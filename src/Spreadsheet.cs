@@ -377,7 +377,8 @@ namespace BrimeVel
                 {
                     ((NewCell)cell).updateVal("!(circular reference)");
                     C_error = true;
-                    // Readers in the cycle show the message too; one already showing it ends the walk.
+                    // Readers in the cycle show the message too; one already showing it ends the
+                    // walk.
                     foreach (string col_row in dependencies[cell.m_strLocation].ToArray())
                     {
                         Cell reader = getCell(Int32.Parse(col_row.Substring(1)) - 1, col_row[0] - 65);
