@@ -240,7 +240,7 @@ namespace BrimeVel
                     Console.WriteLine("check.Text[0] != 0");
                     if (check.Text != null)
                     {
-                        check.updateVal(check.Text.ToString());
+                        check.updateVal(check.Text);
                     }
                     else
                     {
@@ -251,7 +251,7 @@ namespace BrimeVel
                 else
                 {
                     Console.WriteLine("check.Text[0] == '='");
-                    ChangeCell(sender as Cell);
+                    ChangeCell(check);
 
                 }
             }
@@ -262,9 +262,9 @@ namespace BrimeVel
 
             // Dependents are recalculated only when no cycle exists, otherwise ChangeReferences
             // would recurse without end.
-            if (!containsCircularReference(sender as Cell))
+            if (!containsCircularReference(check))
             {
-                ChangeReferences((Cell)sender);
+                ChangeReferences(check);
             }
             Console.WriteLine("Exit Spreadsheet::CellPropertyChanged");
         }
@@ -292,10 +292,10 @@ namespace BrimeVel
             Dictionary<string, double> tree_variable;
 
             string exp = "";
-            if (((NewCell)cell).Text != null)
+            if (cell.Text != null)
             {
                 // Drops the leading "=", e.g. "=A1*2" becomes "A1*2".
-                exp = ((NewCell)cell).Text.Remove(0, 1);
+                exp = cell.Text.Remove(0, 1);
 
             }
             Console.WriteLine("exp = " + exp);
@@ -405,10 +405,10 @@ namespace BrimeVel
         /// </summary>
         public void ChangeReferences(Cell cell)
         {
-            if (dependencies.ContainsKey(((NewCell)cell).m_strLocation))
+            if (dependencies.ContainsKey(cell.m_strLocation))
             {
                 Cell affected_cell = null;
-                foreach (string col_row in dependencies[((NewCell)cell).m_strLocation].ToArray())
+                foreach (string col_row in dependencies[cell.m_strLocation].ToArray())
                 {
                     affected_cell = getCell(Int32.Parse(col_row.Substring(1)) - 1, col_row[0] - 65);
                     ChangeCell(affected_cell);
