@@ -190,7 +190,6 @@ namespace BrimeVel
         private static int GetLowOpIndex(String exp)
         {
             int paren_count = 0;
-            int lowOpIndex = -1;
             //  search for '+' and '-' first to get order of operations correct
             for (int i = exp.Length - 1; i >= 0; i--)
             {
@@ -265,7 +264,7 @@ namespace BrimeVel
                 }
             }
             // -1 means no operator at top level, so the term is treated as a number or variable.
-            return lowOpIndex;
+            return -1;
         }
         public double Eval()
         {
@@ -283,7 +282,7 @@ namespace BrimeVel
                 m_treeLookup[varName] = varValue;
 
             }
-            catch (Exception e)
+            catch (Exception)
             { }
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.IO;
@@ -103,8 +102,7 @@ namespace BrimeVel
             {
                 for (int j = 0; j < numRows; j++)
                 {
-                    Cell c = new NewCell(j, i);
-                    data[i, j] = c;
+                    data[i, j] = new NewCell(j, i);
                     // Every cell must be subscribed, or its edits would never be evaluated or
                     // forwarded to the sheet's PropertyChanged.
                     data[i, j].PropertyChanged += new PropertyChangedEventHandler(this.CellPropertyChanged);
@@ -135,12 +133,7 @@ namespace BrimeVel
         /// </summary>
         public void FinalizeAction()
         {
-            ICmd[] temp = new ICmd[currentAction.Count];
-            for(int i = 0; i < currentAction.Count; i++)
-            {
-                temp[i] = currentAction.ElementAt(i);
-            }
-            Undos.Push(new MultiCmd(temp));
+            Undos.Push(new MultiCmd(currentAction.ToArray()));
             currentAction.Clear();
 
             if(Undos.Count == 0)
@@ -206,8 +199,7 @@ namespace BrimeVel
             {
                 for (int j = 0; j < RowCount; j++)
                 {
-                    Cell c = new NewCell(j, i);
-                    data[i, j] = c;
+                    data[i, j] = new NewCell(j, i);
                     data[i, j].PropertyChanged += new PropertyChangedEventHandler(this.CellPropertyChanged);
                 }
             }
@@ -300,7 +292,6 @@ namespace BrimeVel
             }
             Console.WriteLine("exp = " + exp);
             ExpTree et = new ExpTree(exp);
-            List<string> dependency_list = new List<string>();
 
             tree_variable = et.Tree_Variables;
 
@@ -315,9 +306,7 @@ namespace BrimeVel
                     // that name.
                     if (col_row != cell.m_strLocation)
                     {
-                        // The out value is unused; TryGetValue only tests whether the key exists
-                        // here.
-                        if (!dependencies.TryGetValue(col_row, out dependency_list))
+                        if (!dependencies.ContainsKey(col_row))
                         {
                             dependencies[col_row] = new List<string>();
                         }
@@ -350,7 +339,7 @@ namespace BrimeVel
                             }
 
                         }
-                        catch(FormatException e)
+                        catch(FormatException)
                         {
                             ((NewCell)cell).updateVal("ERROR");
                             C_error = true;
@@ -422,7 +411,6 @@ namespace BrimeVel
         /// </summary>
         public bool containsCircularReference(Cell cell)
         {
-            bool result = false;
             m_visited.Clear();
             if (dependencies.ContainsKey(cell.m_strLocation))
             {
@@ -441,7 +429,7 @@ namespace BrimeVel
                     }
                 }
             }
-            return result;
+            return false;
         }
 
         /// <summary>
@@ -455,7 +443,6 @@ namespace BrimeVel
         /// </summary>
         public bool circularReferenceHelper(Cell start_cell, Cell test_cell)
         {
-            bool result = false;
             if (dependencies.ContainsKey(test_cell.m_strLocation) && m_visited.Add(test_cell.m_strLocation))
             {
                 if (dependencies[test_cell.m_strLocation].Contains(start_cell.m_strLocation))
@@ -474,7 +461,7 @@ namespace BrimeVel
                     }
                 }
             }
-            return result;
+            return false;
         }
 
         public void save(FileStream stream)
