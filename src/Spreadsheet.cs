@@ -80,7 +80,7 @@ namespace BrimeVel
         /// Accepts a capital letter plus row 1 to 50, e.g. "A1", "Z50"; "A0" and "A51" fail,
         /// matching the bounds in getCell.
         /// </summary>
-        Regex reg = new Regex("^[A-Z]([1-9]|[1-4][0-9]|50)$");
+        Regex cellNamePattern = new Regex("^[A-Z]([1-9]|[1-4][0-9]|50)$");
         int ColumnCount;
         int RowCount;
 
@@ -215,48 +215,48 @@ namespace BrimeVel
         {
             Console.WriteLine("Enter Spreadsheet::CellPropertyChanged");
             Console.WriteLine("EventArgs PropertyName: " + (e as PropertyChangedEventArgs).PropertyName);
-            NewCell check = (NewCell) sender;
+            NewCell cell = (NewCell) sender;
 
-            Console.WriteLine("Sender.Text = " + check.Text);
+            Console.WriteLine("Sender.Text = " + cell.Text);
 
             if ((e as PropertyChangedEventArgs).PropertyName == "Text")
             {
                 // The new text reads only the names it holds; ChangeCell records those again.
                 foreach (List<string> readers in dependencies.Values)
                 {
-                    readers.Remove(check.m_strLocation);
+                    readers.Remove(cell.m_strLocation);
                 }
                 // A lone "=" counts as plain text, since Length must exceed 1 to be a formula.
-                if (check.Text == null || check.Text.Length <= 1 || check.Text[0] != '=')
+                if (cell.Text == null || cell.Text.Length <= 1 || cell.Text[0] != '=')
                 {
                     Console.WriteLine("check.Text[0] != 0");
-                    if (check.Text != null)
+                    if (cell.Text != null)
                     {
-                        check.updateVal(check.Text);
+                        cell.updateVal(cell.Text);
                     }
                     else
                     {
-                        check.updateVal("0");
+                        cell.updateVal("0");
                     }
-                    PropertyChanged?.Invoke(check, new PropertyChangedEventArgs("Value"));
+                    PropertyChanged?.Invoke(cell, new PropertyChangedEventArgs("Value"));
                 }
                 else
                 {
                     Console.WriteLine("check.Text[0] == '='");
-                    ChangeCell(check);
+                    ChangeCell(cell);
 
                 }
             }
             else
             {
-                PropertyChanged?.Invoke(check, (e as PropertyChangedEventArgs));
+                PropertyChanged?.Invoke(cell, (e as PropertyChangedEventArgs));
             }
 
             // Dependents are recalculated only when no cycle exists, otherwise ChangeReferences
             // would recurse without end.
-            if (!containsCircularReference(check))
+            if (!containsCircularReference(cell))
             {
-                ChangeReferences(check);
+                ChangeReferences(cell);
             }
             Console.WriteLine("Exit Spreadsheet::CellPropertyChanged");
         }
@@ -298,7 +298,7 @@ namespace BrimeVel
             foreach (string col_row in tree_variable.Keys)
             {
 
-                if (reg.IsMatch(col_row))
+                if (cellNamePattern.IsMatch(col_row))
                 {
                     Console.WriteLine("tree_variable.Key[i] = " + col_row);
 
@@ -419,7 +419,7 @@ namespace BrimeVel
 
                     foreach (string col_row in dependencies[cell.m_strLocation])
                     {
-                        if (reg.IsMatch(col_row))
+                        if (cellNamePattern.IsMatch(col_row))
                         {
                             if (circularReferenceHelper(cell, getCell(Int32.Parse(col_row.Substring(1)) - 1, col_row[0] - 65)))
                             {
@@ -452,7 +452,7 @@ namespace BrimeVel
 
                 foreach (string col_row in dependencies[test_cell.m_strLocation])
                 {
-                    if (reg.IsMatch(col_row))
+                    if (cellNamePattern.IsMatch(col_row))
                     {
                         if (circularReferenceHelper(start_cell, getCell(Int32.Parse(col_row.Substring(1)) - 1, col_row[0] - 65)))
                         {

@@ -29,9 +29,9 @@ namespace BrimeVel
         /// </summary>
         public ICmd Exec()
         {
-            var temp = new RestoreText(m_cell, m_cell.Text);
+            var inverse = new RestoreText(m_cell, m_cell.Text);
             m_cell.Text = m_text;
-            return temp;
+            return inverse;
         }
 
         public String getString()
@@ -52,9 +52,9 @@ namespace BrimeVel
         }
         public ICmd Exec()
         {
-            var temp = new RestoreBGColor(m_cell, m_cell.BGColor);
+            var inverse = new RestoreBGColor(m_cell, m_cell.BGColor);
             m_cell.BGColor = m_bgcolor;
-            return temp;
+            return inverse;
         }
 
         public String getString()
@@ -77,12 +77,12 @@ namespace BrimeVel
         /// </summary>
         public ICmd[] Exec()
         {
-            ICmd[] temp = new ICmd[m_cmds.Length];
+            ICmd[] inverses = new ICmd[m_cmds.Length];
             for(int i = 0; i < m_cmds.Length; i ++)
             {
-                temp[i] = m_cmds[m_cmds.Length - 1 - i].Exec();
+                inverses[i] = m_cmds[m_cmds.Length - 1 - i].Exec();
             }
-            return temp;
+            return inverses;
         }
 
         /// <summary>
